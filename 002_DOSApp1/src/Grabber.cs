@@ -57,11 +57,11 @@ namespace DOSApp1
         public void StartGrab()
         {
             // Walks the inclusive range in batches of 20 IDs, so a range of 1..45 asks for 1-20,
-            // 21-40 and 41-60; the last batch may run past OverID.
+            // 21-40 and 41-45; the last batch ends at OverID.
             for (int i = StartID; i <= OverID; i += 20)
             {
                 //读取指定范围内，待抓取的单词
-                IList<Word> wordList = GetWordList(i, i + 19);
+                IList<Word> wordList = GetWordList(i, Math.Min(i + 19, OverID));
                 // A batch with no rows, for example a gap in the IDs, is skipped without sending a
                 // request.
                 if (wordList == null || wordList.Count <= 0)
@@ -257,8 +257,8 @@ namespace DOSApp1
             }
             #endregion
 
-            // Duplicate English words in one batch keep only the first Word, so later copies are
-            // never given a syllable form.
+            // Each English spelling is a key once; every Word of the batch with that spelling gets
+            // the form below.
             Dictionary<string, Word> dict = new Dictionary<string, Word>();
             foreach (Word w in wordList)
             {
@@ -277,7 +277,10 @@ namespace DOSApp1
                 // spacing from the stored word are ignored.
                 if (dict.ContainsKey(english))
                 {
-                    dict[english].Syllable = syllable;
+                    foreach (Word w in wordList.Where(x => x.English == english))
+                    {
+                        w.Syllable = syllable;
+                    }
                 }
             }
         }

@@ -1,0 +1,8 @@
+CREATE DATABASE IF NOT EXISTS `temp_test`;
+USE `temp_test`;
+
+CREATE TABLE IF NOT EXISTS `all_word` (
+  `id` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `english` VARCHAR(255) NOT NULL,
+  `syllable` VARCHAR(255) NULL
+);
