@@ -13,13 +13,15 @@ service mariadb start
 mariadb -u root -e "ALTER USER root@localhost IDENTIFIED VIA mysql_native_password USING PASSWORD('') OR unix_socket"
 mariadb -u root < db/schema.sql
 
-if ! curl -s -o /dev/null --max-time 2 http://127.0.0.1:8085/; then
+stub_answers() { curl -s -o /dev/null --max-time 2 http://127.0.0.1:8085/; }
+
+if ! stub_answers; then
   (cd stubs/syllable-service && npm ci --no-audit --no-fund)
   nohup node stubs/syllable-service/server.js > stubs/syllable-service/server.log 2>&1 &
   for _ in $(seq 1 50); do
-    curl -s -o /dev/null --max-time 2 http://127.0.0.1:8085/ && break
+    stub_answers && break
     sleep 0.2
   done
 fi
-curl -s -o /dev/null --max-time 2 http://127.0.0.1:8085/
+stub_answers
 echo "MariaDB and the syllable-service stub are running."
