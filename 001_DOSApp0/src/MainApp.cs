@@ -85,11 +85,12 @@ namespace DOSApp0 {
             stream.Flush();
             stream.Close();
 
-            WebResponse response = request.GetResponse() as HttpWebResponse;
-            Stream stream1 = response.GetResponseStream();
-            var reader = new StreamReader(stream1);
-
-            return reader.ReadToEnd();
+            using (WebResponse response = request.GetResponse() as HttpWebResponse) {
+                Stream stream1 = response.GetResponseStream();
+                using (var reader = new StreamReader(stream1)) {
+                    return reader.ReadToEnd();
+                }
+            }
         }
 
         private string ExtractSyllable(string src) {

@@ -184,12 +184,15 @@ namespace DOSApp1
             streamObj.Close();
 
             //获取响应
-            HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-            Stream stream = response.GetResponseStream();
-            StreamReader reader = new StreamReader(stream);
-
-            //返回响应
-            return reader.ReadToEnd();
+            using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+            {
+                Stream stream = response.GetResponseStream();
+                using (StreamReader reader = new StreamReader(stream))
+                {
+                    //返回响应
+                    return reader.ReadToEnd();
+                }
+            }
             #endregion
         }
         #endregion
