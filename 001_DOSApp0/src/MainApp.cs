@@ -85,9 +85,8 @@ namespace DOSApp0 {
             stream.Flush();
             stream.Close();
 
-            using (WebResponse response = request.GetResponse() as HttpWebResponse) {
-                Stream stream1 = response.GetResponseStream();
-                using (var reader = new StreamReader(stream1)) {
+            using (WebResponse response = request.GetResponse()) {
+                using (var reader = new StreamReader(response.GetResponseStream())) {
                     return reader.ReadToEnd();
                 }
             }

@@ -186,8 +186,7 @@ namespace DOSApp1
             //获取响应
             using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
             {
-                Stream stream = response.GetResponseStream();
-                using (StreamReader reader = new StreamReader(stream))
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                 {
                     //返回响应
                     return reader.ReadToEnd();
