@@ -38,13 +38,13 @@ namespace DOSApp0 {
                     continue;
                 }
 
-                var ext = this.ExtractSyllable(postResp);
-                if (string.IsNullOrEmpty(ext)) {
+                var syllable = this.ExtractSyllable(postResp);
+                if (string.IsNullOrEmpty(syllable)) {
                     Console.WriteLine(" --> No");
                     continue;
                 }
 
-                this.UpdateWord(word, ext);
+                this.UpdateWord(word, syllable);
                 Console.WriteLine(" --> Yes");
             }
         }
@@ -96,10 +96,10 @@ namespace DOSApp0 {
             if (string.IsNullOrEmpty(src)) return "";
 
             var regex = new Regex("<textarea cols=\"48\" rows=\"10\" id=\"inputText\" name=\"inputText\">(.*)<\\/textarea>");
-            var ma = regex.Match(src);
-            if (ma == null) return "";
+            var match = regex.Match(src);
+            if (match == null) return "";
 
-            var syllable = ma.Value;
+            var syllable = match.Value;
             if (string.IsNullOrEmpty(syllable)) return "";
 
             syllable = new Regex("<[^>]*>").Replace(syllable, "");
